@@ -81,7 +81,7 @@ public class BaseMonoBehaviourBinder : MonoBehaviour
 
     #region Binary Serialization
 
-    public virtual void SerializeToTable(ref DataTableEx table)
+    public virtual void SerializeToTable(ref DataTable table)
     {
 
     }
