@@ -251,9 +251,9 @@ namespace Common.GameManager
                 {
                     using (NSLockStack nsl = new NSLockStack(m_lock))
                     {
-				        // Walks the queue from Last to First, so the last request is added first
-				        // and the earliest request ends up on top.
-				        for(LinkedListNode<StateCue> iter = m_newSceneStack.Last; iter != null; iter = iter.Previous)
+				        // Walks the queue from First to Last, so the earliest request is added first
+				        // and the last request ends up on top.
+				        for(LinkedListNode<StateCue> iter = m_newSceneStack.First; iter != null; iter = iter.Next)
 				        {
                             StateCue newStateCue = iter.Value;
 
