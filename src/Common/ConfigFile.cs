@@ -93,10 +93,9 @@ namespace Common {
         /// </summary>
         static string[] DataTypeName = new string[] {"", "int", "string", "float", "bool", "unsigned int", "vector2", "vector3", "vector4"};
         /// <summary>
-        /// This is a Queue, so Peek returns the oldest entry still held. PushPath therefore leaves
-        /// currentPath unchanged while an earlier entry remains.
+        /// A stack: the path pushed last is the current one.
         /// </summary>
-        private Queue<string> m_pathStack = new Queue<string>();
+        private Stack<string> m_pathStack = new Stack<string>();
         private TreeNode m_root;
         
         /// <summary>
@@ -113,7 +112,7 @@ namespace Common {
         
         //路径配置相关
         public string currentPath {
-            // An empty queue gives an empty prefix, so a dotless path becomes ".name". Splitting
+            // An empty stack gives an empty prefix, so a dotless path becomes ".name". Splitting
             // then drops the empty part, leaving a single segment, and the lookup finds nothing.
             get {
                 if(m_pathStack.Count > 0) return m_pathStack.Peek();
@@ -127,24 +126,24 @@ namespace Common {
         /// Past 10 entries this only logs a warning; the path is still added.
         /// </summary>
         public void PushPath(string currentPath){
-            m_pathStack.Enqueue(currentPath);
+            m_pathStack.Push(currentPath);
             if(m_pathStack.Count > 10) {
                 ULogFile.sharedInstance.LogWarning("Config path stack overflow!");
             }
         }
         
         /// <summary>
-        /// Removes the oldest entry and appends the new one. On an empty queue it just adds.
+        /// Replaces the current path. On an empty stack it just pushes.
         /// </summary>
         public void SetCurrentPath(string currentPath){
             if(m_pathStack.Count > 0)
-                m_pathStack.Dequeue();
-            m_pathStack.Enqueue(currentPath);
+                m_pathStack.Pop();
+            m_pathStack.Push(currentPath);
         }    
         
         public void PopPath(){
             if(m_pathStack.Count > 0)
-                m_pathStack.Dequeue();
+                m_pathStack.Pop();
         }
 
         public string GetCurrentPath(){
