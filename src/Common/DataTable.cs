@@ -296,8 +296,8 @@ namespace Common {
         List<Value> m_array;
 
         /// <summary>
-        /// This one Nil instance is shared by every slot cleared through Remove. Set&lt;T&gt; on
-        /// such a slot writes into it and so changes all of them.
+        /// This one Nil instance is shared by every slot cleared through Remove. Set&lt;T&gt; gives
+        /// such a slot a Value of its own, so the other removed slots stay absent.
         /// </summary>
         Value m_defaultValue = new Value();
 
@@ -622,10 +622,9 @@ namespace Common {
             for (var i = 0; i < diff; ++i)
                 m_array.Add(null);
             var val = m_array[index];
-            // Padding slots and never-written slots are null, so a Value is made on first write. A
-            // slot that holds the shared Nil default from Remove is not null and is written in
-            // place.
-            if (val == null)
+            // Padding slots and never-written slots are null, and removed slots hold the shared Nil
+            // default, so a Value is made on first write.
+            if (val == null || val == m_defaultValue)
                 m_array[index] = val = new Value();
             Writer<T>.invoke(val, value);
             return true;
