@@ -95,7 +95,7 @@ namespace Common.BitMsger
         /// Advances only publishers with auto tick enabled. Publisher Tick must not add or remove
         /// publishers here, or the dictionary enumeration throws.
         /// </summary>
-        private void Tick(float elapsedTime)
+        public void Tick(float elapsedTime)
         {
             foreach (var node in m_publisherTable)
             {
