@@ -103,7 +103,7 @@ namespace BehaviorTree
         /// If the left side hand condition if false, the right side will
         /// be skiped all together
         /// </summary>
-        PreconditionAND(Precondition lhs, Precondition rhs)
+        public PreconditionAND(Precondition lhs, Precondition rhs)
         {
             m_lhs = lhs;
             m_rhs = rhs;
@@ -135,7 +135,7 @@ namespace BehaviorTree
         /// If the left side hand condition is true, the right side will
         /// be skiped all together
         /// </summary>
-        PreconditionOR(Precondition lhs, Precondition rhs)
+        public PreconditionOR(Precondition lhs, Precondition rhs)
         {
             m_lhs = lhs;
             m_rhs = rhs;
@@ -164,7 +164,7 @@ namespace BehaviorTree
         /// lhs 左边条件
         /// rhs 右边条件
         /// </summary>
-        PreconditionXOR(Precondition lhs, Precondition rhs)
+        public PreconditionXOR(Precondition lhs, Precondition rhs)
         {
             m_lhs = lhs;
             m_rhs = rhs;
@@ -422,7 +422,7 @@ namespace BehaviorTree
 
     public class NonePrioritySelector : PrioritySelector
     {
-        NonePrioritySelector(Precondition pred = null, string name = null, params Node[] children) : base(pred, name, children)
+        public NonePrioritySelector(Precondition pred = null, string name = null, params Node[] children) : base(pred, name, children)
         {
 
         }
