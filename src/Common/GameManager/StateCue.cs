@@ -84,9 +84,12 @@ namespace Common.GameManager {
     public StateType PopState() {
       StateType i = this.m_stateStack.Last.Value;
       // The bottom entry is never removed, and a stage of Entered_Recursive or later stays on top,
-      // so GetState stays valid.
+      // so GetState stays valid. A TransOut carries down to the entry below, so a state asked to
+      // leave while covered still leaves once the state above it is gone.
       if (this.m_stateStack.Count > 1 && (int)i < (int)StateType.Entered_Recursive) {
         this.m_stateStack.RemoveLast();
+        if (i == StateType.TransOut)
+          this.m_stateStack.Last.Value = i;
       }
       return i;
     }
