@@ -21,7 +21,7 @@ namespace Common {
     }
 
     public FrameTimeSmoother Add(float dt) {
-      if (this.size < this.sampleNum) {
+      if (this.size <= this.sampleNum) {
         ++this.size;
       }
       this.samples[this.cur++] = dt;
