@@ -152,6 +152,28 @@ public class MessageTests
     }
 
     [Fact]
+    public void AMessagePostedFromAHandlerKeepsItsPayloadUntilDue()
+    {
+        List<string> got = new List<string>();
+        MessageDaemon daemon = new MessageDaemon(2, typeof(Note));
+        daemon.RegisterCallback(m =>
+        {
+            got.Add("v" + ((Note)m).v);
+            if (((Note)m).v == 1)
+            {
+                Post(daemon, 9, 1f);
+            }
+            return true;
+        });
+        Post(daemon, 1);
+        daemon.Tick(0.1f);
+        daemon.Tick(0.5f);
+        Assert.Equal(new[] { "v1" }, got);
+        daemon.Tick(0.5f);
+        Assert.Equal(new[] { "v1", "v9" }, got);
+    }
+
+    [Fact]
     public void ServiceFindsPublishersByIdAndTicksOnlyAutoTickOnes()
     {
         List<string> got = new List<string>();

@@ -229,8 +229,7 @@ namespace Common.BitMsger
             }
 
             // Cached posts are handled after the lock is released: a due message is delivered now;
-            // otherwise it is posted again with its remaining delay, which now goes to the main
-            // queue.
+            // otherwise it moves, payload and all, to the main queue with its remaining delay.
             if (m_cachedMsgInfoPool.Count > 0)
             {
                 if (!m_needReset)
@@ -250,13 +249,13 @@ namespace Common.BitMsger
                                 m_needReset = true;
                                 break; // 跳出当前循环，清尽缓存
                             }
+                            FreeMsg(node.Value);
                         }
                         else
                         {
-                            BaseMessage msg = PostMessage(info.delay);
+                            m_msgInfoPool.AddLast(info);
                         }
 
-                        FreeMsg(node.Value);
                         m_cachedMsgInfoPool.Remove(node);
                         node = nextNode;
                     }
