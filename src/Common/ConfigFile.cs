@@ -177,6 +177,7 @@ namespace Common {
             byte[] nodeNameBuffer = reader.ReadBytes(nodeNameLen);
             toLoadItem.name = Encoding.ASCII.GetString(nodeNameBuffer);
             int childCount = reader.ReadInt32();
+            toLoadItem.childCount = childCount;
             int propCount = reader.ReadInt32();
             
             //读属性
