@@ -86,4 +86,24 @@ public class FsmTests
         Assert.Same(s3, fsm.GetCurrentState());
         Assert.Equal(new[] { "exit1", "enter2:a", "exit2", "enter3:", "update3" }, log);
     }
+
+    [Fact]
+    public void AnFsmAsAStateRunsItsOwnStates()
+    {
+        List<string> log = new List<string>();
+        FSM<int> inner = new FSM<int>(1);
+        inner.AddState(new LogState(11, log));
+        inner.AddState(new LogState(12, log));
+        FSM<int> parent = new FSM<int>(0);
+        parent.AddState(inner);
+        parent.AddState(new LogState(2, log));
+        Assert.True(parent.Init(null));
+
+        parent.Update(0.1f);
+        parent.Update(0.1f);
+
+        Assert.Same(inner, parent.GetCurrentState());
+        Assert.Equal(11, inner.GetCurrentState().GetId());
+        Assert.Equal(new[] { "enter11:", "update11", "update11" }, log);
+    }
 }

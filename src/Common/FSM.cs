@@ -260,7 +260,7 @@ namespace Common
 
         //返回：状态机执行错误返回false，正常返回true
         //需要调用者每帧调用Update
-        public bool Update(float _dt)
+        public override bool Update(float _dt)
         {
             try
             {

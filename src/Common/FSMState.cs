@@ -47,7 +47,7 @@ namespace Common
             OnExit();
         }
 
-        public bool Update(float dt)
+        public virtual bool Update(float dt)
         {
             return OnUpdate(dt);
         }
