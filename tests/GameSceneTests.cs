@@ -92,6 +92,34 @@ public class GameSceneTests
     }
 
     [Fact]
+    public void PoppingTwoStatesPushedInOneFrameResumesTheBottom()
+    {
+        List<string> log = new List<string>();
+        IGameScene scene = new IGameScene();
+        LoggedState a = new LoggedState("a", log);
+        LoggedState b = new LoggedState("b", log);
+        LoggedState c = new LoggedState("c", log);
+        scene.PushState(a);
+        scene._Update_Internal(0.1f);
+        scene._Update_Internal(0.1f);
+        scene.PushState(b);
+        scene.PushState(c);
+        scene._Update_Internal(0.1f);
+        scene._Update_Internal(0.1f);
+
+        Assert.True(scene.PopState());
+        scene._Update_Internal(0.1f);
+        scene._Update_Internal(0.1f);
+        Assert.Same(b, scene.GetCurrentState());
+        Assert.True(scene.PopState());
+        log.Clear();
+        scene._Update_Internal(0.1f);
+
+        Assert.Same(a, scene.GetCurrentState());
+        Assert.Equal(new[] { "b.OnLeave", "a.OnResume", "a.OnUpdate" }, log);
+    }
+
+    [Fact]
     public void PopAllLeavesEveryStackedState()
     {
         List<string> log = new List<string>();

@@ -198,10 +198,12 @@ namespace Common.GameManager
 							// Walks down from the new top, popping the state and action that each
 							// cue pushed when the removed state was entered. Only the first cue is
 							// restored unless the removed cue was recursive, and a stop-recursive
-							// cue ends the walk.
+							// cue ends the walk. New cues got no push, so they are skipped.
 							for (LinkedListNode<StateCue> iter = m_stateStack.Last; iter != null; iter = iter.Previous)
                             {
 								StateCue curStateCue = iter.Value;
+								if (curStateCue.GetState() == StateType.New)
+									continue;
 
 								StateType oldState = curStateCue.PopState();
 								StateType newState = curStateCue.GetState();
@@ -393,6 +395,8 @@ namespace Common.GameManager
                         iter = iter.Previous)
                     {
                             StateCue curState = iter.Value;
+                            if (curState.GetState() == StateType.New)
+                                continue;
 
                             StateType oldState = curState.PopState();
 						    StateType newState = curState.GetState();
