@@ -122,6 +122,9 @@ public class GraphicsTests
         fx.name = "level_99999999999";
         level.name = "level_2";
         Assert.Equal(2, Lod());
+        // an effect's own root: nothing lies below it, whatever stands above
+        GameObject boom = Child("fx_boom", root);
+        Assert.Equal(1, VFXInfo_Utils.ParseLOD(boom.transform, boom.transform));
     }
 
     static ParticleSystem.MinMaxCurve Curve(Mode mode, float constant, float min, float max)

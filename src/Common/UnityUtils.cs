@@ -27,10 +27,13 @@ namespace Common
 
         /// <summary>
         /// The names from below root down to this transform, joined with '/': for root/fx/spark
-        /// it gives "fx/spark". When root is not an ancestor the path starts at the top.
+        /// it gives "fx/spark", and for root itself "". When root is not an ancestor the path
+        /// starts at the top.
         /// </summary>
         public static string GetHierarchyPathFrom(this Transform transform, Transform root)
         {
+            if (transform == root)
+                return string.Empty;
             string path = transform.name;
             for (Transform t = transform.parent; t != null && t != root; t = t.parent)
             {
