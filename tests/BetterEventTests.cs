@@ -38,4 +38,20 @@ public class BetterEventTests
         m_intEvent.Invoke(2);
         Assert.Equal(new[] { "once1", "a1", "a2" }, log);
     }
+
+    [Fact]
+    public void ResetDuringInvokeKeepsLaterSelfRemovalFromSkippingHandlers()
+    {
+        List<string> log = new List<string>();
+        m_event += () => m_event.Reset();
+        m_event.Invoke();
+
+        Action once = null;
+        once = () => { log.Add("once"); m_event -= once; };
+        m_event += once;
+        m_event += () => log.Add("b");
+        m_event.Invoke();
+        m_event.Invoke();
+        Assert.Equal(new[] { "once", "b", "b" }, log);
+    }
 }

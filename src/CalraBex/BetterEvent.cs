@@ -140,13 +140,11 @@ namespace CalraBex
         }
 
         /// <summary>
-        /// Drops all handlers and state; calling it from inside Invoke also resets the depth the
-        /// running call will decrement.
+        /// Drops all handlers; the depth is kept, so a call from inside Invoke still returns it to zero.
         /// </summary>
         public void Reset()
         {
             m_calleeList = null;
-            m_recurCallDepth = 0;
             m_indexFirstNull = 0;
         }
     }
@@ -281,7 +279,6 @@ namespace CalraBex
         public void Reset()
         {
             m_calleeList = null;
-            m_recurCallDepth = 0;
             m_indexFirstNull = 0;
         }
     }
@@ -412,7 +409,6 @@ namespace CalraBex
         public void Reset()
         {
             m_calleeList = null;
-            m_recurCallDepth = 0;
             m_indexFirstNull = 0;
         }
     }
@@ -543,7 +539,6 @@ namespace CalraBex
         public void Reset()
         {
             m_calleeList = null;
-            m_recurCallDepth = 0;
             m_indexFirstNull = 0;
         }
     }
@@ -674,7 +669,6 @@ namespace CalraBex
         public void Reset()
         {
             m_calleeList = null;
-            m_recurCallDepth = 0;
             m_indexFirstNull = 0;
         }
     }
