@@ -198,4 +198,19 @@ public class MessageTests
             MessageService.shared.RemovePublisher(manual);
         }
     }
+
+    [Fact]
+    public void AHandlerThatUnregistersItselfLetsLaterHandlersRun()
+    {
+        List<string> got = new List<string>();
+        MessageDaemon daemon = new MessageDaemon(2, typeof(Note));
+        MessagePublisher.HandlerType once = null;
+        once = m => { got.Add("once"); daemon.UnregisterCallback(once); return true; };
+        daemon.RegisterCallback(once);
+        daemon.RegisterCallback(m => { got.Add("b" + ((Note)m).v); return true; });
+        Post(daemon, 1);
+        Post(daemon, 2);
+        daemon.Tick(0.1f);
+        Assert.Equal(new[] { "once", "b1", "b2" }, got);
+    }
 }

@@ -97,8 +97,9 @@ namespace Common.BitMsger
             bool ret = true;
             try
             {
-                for (var node = m_callbackTable.First; node != null; node = node.Next)
+                for (LinkedListNode<HandlerType> node = m_callbackTable.First, next; node != null; node = next)
                 {
+                    next = node.Next; // read first: a handler may unregister itself
                     msg.PreCall();
                     ret = node.Value(msg) ? ret : false;
                     msg.PostCall();
