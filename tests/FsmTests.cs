@@ -106,4 +106,19 @@ public class FsmTests
         Assert.Equal(11, inner.GetCurrentState().GetId());
         Assert.Equal(new[] { "enter11:", "update11", "update11" }, log);
     }
+
+    [Fact]
+    public void ADestroyedFsmFinishesItsTransitionAndDisposes()
+    {
+        List<string> log = new List<string>();
+        FSM<int> fsm = Build(log, out _, out _, out _);
+        fsm.Update(0.1f);
+        Assert.True(fsm.TransTo(2));
+        fsm.Destroy();
+
+        fsm.FinishTransition();
+        fsm.Dispose();
+        fsm.Dispose();
+        Assert.Null(fsm.GetCurrentState());
+    }
 }

@@ -363,10 +363,11 @@ namespace Common
         public void FinishTransition()
         {
             // Loops because a state entered during the flush can request another transition
-            // through CheckTrans.
+            // through CheckTrans. Stops when Update fails, since the goal is then never applied.
             while (null != m_goalState)
             {
-                Update(0f);
+                if (!Update(0f))
+                    break;
             }
         }
 
@@ -410,8 +411,8 @@ namespace Common
 
         protected void _Destroy()
         {
-            // Throws if m_states is already null, for example after OnDestroy or a second Dispose.
-            if (m_states.Count > 0)
+            // m_states is already null after OnDestroy or a second Dispose.
+            if (m_states != null && m_states.Count > 0)
             {
                 for (int i = 0; i < m_states.Count; ++i)
                 {
