@@ -164,4 +164,14 @@ public class GameSceneTests
         Assert.Null(scene.GetCurrentState());
         Assert.Equal(new[] { "a.OnLeave", "a.OnRelease", "b.OnLeave", "b.OnRelease", "c.OnRelease" }, log);
     }
+
+    [Fact]
+    public void CueSetStateReportsWhetherTheStageWasSet()
+    {
+        StateCue cue = new StateCue(null, null, ReservedAction.Enter, false);
+        Assert.True(cue.SetState(StateType.Entered_Recursive));
+        Assert.False(cue.SetState(StateType.Running));
+        Assert.True(cue.SetState(StateType.Exited));
+        Assert.Equal(StateType.Exited, cue.GetState());
+    }
 }

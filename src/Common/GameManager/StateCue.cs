@@ -72,7 +72,7 @@ namespace Common.GameManager {
         return false;
       }
       this.m_stateStack.Last.Value = state;
-      return false;
+      return true;
     }
     public bool PushState(StateType state) {
       if ((int)this.GetState() >= (int)StateType.Entered_Recursive && state != StateType.Exited) {
