@@ -95,8 +95,10 @@ namespace Common.GameManager
 			if( isEmpty )
 			    return;
 
-            if(!m_lock.locked())
-                m_lock.newLocked();
+            // Pushes from OnLeave or OnRelease are refused while the stacks are released.
+            bool lockNew = !m_lock.locked();
+            if (lockNew)
+                m_lock.lockNewStack++;
 
             // Bottom to top. Cues still New never got OnEnter, so they get no OnLeave, but every
             // cue gets OnRelease.
@@ -128,6 +130,8 @@ namespace Common.GameManager
             m_newSceneStack.Clear();
 
             m_dynamicStateContainer.Clear();
+            if (lockNew)
+                m_lock.lockNewStack--;
 
             OnExitScene();
         }
