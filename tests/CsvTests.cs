@@ -11,7 +11,8 @@ public class CsvTests
         CsvFileWriter writer = new CsvFileWriter(stream);
         CsvRow first = new CsvRow { "plain", "a,b", "say \"hi\"", "", "end" };
         writer.WriteRow(first);
-        writer.WriteRow(new CsvRow { "x", "y" });
+        writer.WriteRow(new CsvRow { "" });
+        writer.WriteRow(new CsvRow { "x", "" });
         writer.Flush();
         Assert.Equal("plain,\"a,b\",\"say \"\"hi\"\"\",,end", first.LineText);
 
@@ -20,7 +21,9 @@ public class CsvTests
         Assert.True(reader.ReadRow(row));
         Assert.Equal(new[] { "plain", "a,b", "say \"hi\"", "", "end" }, row);
         Assert.True(reader.ReadRow(row));
-        Assert.Equal(new[] { "x", "y" }, row);
+        Assert.Equal(new[] { "" }, row);
+        Assert.True(reader.ReadRow(row));
+        Assert.Equal(new[] { "x", "" }, row);
         Assert.False(reader.ReadRow(row));
     }
 }

@@ -58,11 +58,10 @@ namespace Common.CsvFile
         //!
         public bool ReadRow(CsvRow row)
         {
-            // ReadLine returns null at end of stream; an empty line also ends reading, so a blank
-            // line in the middle of a file stops the loop early.
+            // ReadLine returns null at end of stream; an empty line is a row of one empty field.
             row.LineText = ReadLine();
 
-            if (String.IsNullOrEmpty(row.LineText))
+            if (row.LineText == null)
                 return false;
 
 
@@ -73,12 +72,12 @@ namespace Common.CsvFile
             int rows = 0;
 
 
-            while (pos < row.LineText.Length)
+            while (pos <= row.LineText.Length)
             {
                 string value;
 
                 // Special handling for quoted field
-                if (row.LineText[pos] == '"')
+                if (pos < row.LineText.Length && row.LineText[pos] == '"')
                 {
                     // Skip initial quote
                     pos++;
@@ -168,11 +167,15 @@ namespace Common.CsvFile
 
                     pos++;
 
-                // Consume the comma itself. A trailing comma ends the loop with no extra empty
-                // field, so "a,b," gives two fields.
+                // Consume the comma itself. After a trailing comma one more, empty field is read,
+                // so "a,b," gives three fields.
                 if (pos < row.LineText.Length)
 
                     pos++;
+
+                else
+
+                    break;
 
             }
 
