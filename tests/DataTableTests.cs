@@ -96,10 +96,15 @@ public class DataTableTests
         DataTable table = new DataTable();
         table.Set("hp", 10);
         table.Set("inner", inner);
+        table.Set("pos", new Vector2(1f, 2f));
+        table.Set("none", (DataTable)null);
         table.Set(0, "a");
         table.Set(2, true);
+        table.Set(3, (DataTable)null);
 
         // The nested block is indented one tab and followed by a blank line; slot 1 prints nothing.
-        Assert.Equal("hp = 10\ninner:\n\tx = 1\n\n\n[0] = a\n[2] = True\n", table.ToString());
+        string text = "hp = 10\ninner:\n\tx = 1\n\npos = (1, 2)\nnone = null\n\n[0] = a\n[2] = True\n[3] = null\n";
+        Assert.Equal(text, table.ToString());
+        Assert.Equal(text, new DataTable(table).ToString());
     }
 }

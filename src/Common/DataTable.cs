@@ -67,9 +67,8 @@ namespace Common {
                     _val.iVal64 = other._val.iVal64;
                 } else {
                     // A table is deep-copied so the new Value owns its own nested table; changes
-                    // to the copy never reach the source. ToTable returns the stored reference, so
-                    // a Table value holding null throws here.
-                    obj = new DataTable(other.ToTable());
+                    // to the copy never reach the source. A Table value holding null stays null.
+                    obj = other.ToTable() == null ? null : new DataTable(other.ToTable());
                 }
             }
 
@@ -210,6 +209,9 @@ namespace Common {
 
                 if (type == DataType.Bool)
                     return _val.bVal.ToString();
+
+                if (type == DataType.Vector2)
+                    return _val.vec2.ToString();
 
                 // A UserData value holding null throws here.
                 if (type == DataType.UserData)
@@ -410,8 +412,7 @@ namespace Common {
 
         /// <summary>
         /// Array entries are deep-copied through Value's copy constructor, which also deep-copies
-        /// nested tables. Null padding slots stay null. Table entries must be non-null, because a
-        /// null entry would throw.
+        /// nested tables. Null padding slots and null table entries stay null.
         /// </summary>
         public DataTable(DataTable other) {
             if (other.m_array != null) {
@@ -722,7 +723,7 @@ namespace Common {
                         sb.Append('\t', level);
                     }
 
-                    if (val.valueType != DataType.Table) {
+                    if (val.valueType != DataType.Table || val.ToTable() == null) {
                         sb.Append(string.Format("{0} = {1}\n", key, val.ToString()));
                     } else {
                         var tval = val.ToTable();
@@ -744,7 +745,7 @@ namespace Common {
                         sb.Append('\t', level);
                     }
                     if (val != null && val.valueType != DataType.Nil) {
-                        if (val.valueType != DataType.Table) {
+                        if (val.valueType != DataType.Table || val.ToTable() == null) {
                             sb.Append(string.Format("[{0}] = {1}\n", i, val.ToString()));
                         } else {
                             var tval = val.ToTable();

@@ -17,6 +17,11 @@ namespace UnityEngine
 
         public static Vector2 zero { get { return new Vector2(0f, 0f); } }
 
+        public override string ToString()
+        {
+            return "(" + x + ", " + y + ")";
+        }
+
         public float sqrMagnitude { get { return x * x + y * y; } }
 
         public float this[int index]
