@@ -25,7 +25,7 @@ public class DataCacheTests
 
         Assert.True(cache.Remove("a"));
         Assert.False(cache.Remove("a"));
-        Assert.Equal(new[] { "B" }, released);
+        Assert.Equal(new[] { "A", "B" }, released);
         Assert.Equal(1, cache.Count);
     }
 

@@ -356,7 +356,9 @@ namespace Common
             Item item = null;
             if (t.TryGetValue(key, out item))
             {
-                // The old value is overwritten without passing it to the release callback.
+                // The old value is passed to the release callback unless it is set again.
+                if (!Equals(item.value, value))
+                    _ReleaseValue(item.value);
                 item.value = value;
                 item.Touch();
                 return true;
