@@ -49,6 +49,11 @@ public class GraphicsTests
             SkinnedMeshInfo fromBytes = new SkinnedMeshInfo();
             fromBytes.Load(File.ReadAllBytes(path));
             AssertSameAsMade(fromBytes);
+
+            byte[] cut = new byte[4 + 4 + (4 + 3)];
+            System.Array.Copy(File.ReadAllBytes(path), cut, cut.Length);
+            File.WriteAllBytes(path, cut);
+            Assert.False(new SkinnedMeshInfo().Load(path));
         }
         finally
         {

@@ -206,7 +206,8 @@ namespace Common.Graphics
                 int boneSize = r.ReadInt32();
 
                 // bones is reset before reading. If a read throws partway, the header fields are
-                // already overwritten and the entries read so far are kept.
+                // already overwritten and the entries read so far are kept; the error is passed on
+                // so Load(string) reports failure.
                 this.bones = null;
                 if (boneSize > 0)
                 {
@@ -218,6 +219,7 @@ namespace Common.Graphics
             catch (System.Exception e)
             {
                 ULogFile.sharedInstance.LogException(e);
+                throw;
             }
 
         }
