@@ -30,4 +30,12 @@ public class FastBinaryReaderTests
         Assert.Equal(1.25f, reader.ReadSingle());
         Assert.Equal(-2.5e100, reader.ReadDouble());
     }
+
+    [Fact]
+    public void AValueCutOffByTheEndOfTheStreamThrows()
+    {
+        FastBinaryReader reader = new FastBinaryReader(new MemoryStream(new byte[] { 7, 0, 0, 0, 9, 0 }));
+        Assert.Equal(7, reader.ReadInt32());
+        Assert.Throws<EndOfStreamException>(() => reader.ReadInt32());
+    }
 }

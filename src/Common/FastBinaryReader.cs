@@ -16,12 +16,22 @@ namespace Common
 
         public FastBinaryReader(Stream input) : base(input) { }
         public FastBinaryReader(Stream input, Encoding encoding) : base(input, encoding) { }
+
+        // Reads until count bytes are in m_buffer; a stream may deliver fewer per call.
+        private void FillScratch(int count)
+        {
+            for (int read = 0, n; read < count; read += n)
+            {
+                n = this.Read(m_buffer, read, count - read);
+                if (n == 0)
+                    throw new EndOfStreamException();
+            }
+        }
+
         [MethodImplAttribute(256)]
         public unsafe override double ReadDouble()
         {
-            // The byte count returned by Read is ignored; at the end of the stream, stale bytes
-            // from an earlier read are returned.
-            this.Read(m_buffer, 0, 8);
+            FillScratch(8);
             fixed (byte* p = m_buffer) // 固定对象指针p，防止GC移动该对象
             {
                 return *((double*)p); // 把内存地址强转为对应的指针类型，返回内存地址的值
@@ -31,7 +41,7 @@ namespace Common
         [MethodImplAttribute(256)]
         public unsafe override Int16 ReadInt16()
         {
-            this.Read(m_buffer, 0, 2);
+            FillScratch(2);
             fixed (byte* p = m_buffer)
             {
                 return *((Int16*)p);
@@ -41,7 +51,7 @@ namespace Common
         [MethodImplAttribute(256)]
         public unsafe override int ReadInt32()
         {
-            this.Read(m_buffer, 0, 4);
+            FillScratch(4);
             fixed (byte* p = m_buffer)
             {
                 return *((int*)p);
@@ -51,7 +61,7 @@ namespace Common
         [MethodImplAttribute(256)]
         public unsafe override Int64 ReadInt64()
         {
-            this.Read(m_buffer, 0, 8);
+            FillScratch(8);
             fixed (byte* p = m_buffer)
             {
                 return *((Int64*)p);
@@ -61,7 +71,7 @@ namespace Common
         [MethodImplAttribute(256)]
         public unsafe override Single ReadSingle()
         {
-            this.Read(m_buffer, 0, 4);
+            FillScratch(4);
             fixed (byte* p = m_buffer)
             {
                 return *((Single*)p);
@@ -71,7 +81,7 @@ namespace Common
         [MethodImplAttribute(256)]
         public unsafe override UInt16 ReadUInt16()
         {
-            this.Read(m_buffer, 0, 2);
+            FillScratch(2);
             fixed (byte* p = m_buffer)
             {
                 return *((UInt16*)p);
@@ -81,7 +91,7 @@ namespace Common
         [MethodImplAttribute(256)]
         public unsafe override UInt32 ReadUInt32()
         {
-            this.Read(m_buffer, 0, 4);
+            FillScratch(4);
             fixed (byte* p = m_buffer)
             {
                 return *((UInt32*)p);
@@ -91,7 +101,7 @@ namespace Common
         [MethodImplAttribute(256)]
         public unsafe override UInt64 ReadUInt64()
         {
-            this.Read(m_buffer, 0, 8);
+            FillScratch(8);
             fixed (byte* p = m_buffer)
             {
                 // Same eight bytes as ReadInt64, reinterpreted as unsigned; the cast does not
