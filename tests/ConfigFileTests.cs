@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Common;
@@ -82,7 +83,16 @@ public class ConfigFileTests
     public void LoadFindsTheXmlFileAndReadsEachType()
     {
         ConfigFile cf = new ConfigFile();
-        Assert.True(cf.Load(WriteXml(Typed)));
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.True(cf.Load(WriteXml(Typed)));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         Assert.Equal(3, cf.GetInt("Game.lives"));
         Assert.Equal(5, cf.GetInt("Game.Level.lives"));
@@ -170,7 +180,11 @@ public class ConfigFileTests
         }
 
         ConfigFile cf = new ConfigFile();
-        Assert.True(cf.Load(path));
+        Assert.False(cf.Load(path + "-missing"));
+        using (File.OpenRead(path + ".par"))
+        {
+            Assert.True(cf.Load(path));
+        }
 
         Assert.Equal(7, cf.GetInt("A.i"));
         Assert.Equal("h\u00e9llo", cf.GetString("A.s"));

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Collections.Generic;
 
+using System.Globalization;
 using System.IO;
 using System.Security;
 using System.Xml;
@@ -324,7 +325,7 @@ namespace Common {
                                 break;
                             case DataType.FLOAT:
                                 string floatVal = propElement.Attribute("value");
-                                if(!double.TryParse(floatVal, out dataNode.floatValue)) {
+                                if(!double.TryParse(floatVal, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dataNode.floatValue)) {
                                     dataNode.floatValue = 0;
                                     ULogFile.sharedInstance.LogError("Invalid float in XML file!");
                                 }
@@ -336,7 +337,7 @@ namespace Common {
                                 for(int k = 0; k < 2; ++k) {
                                     string element = propElement.Attribute(string.Format("v{0}", k));
                                     float res = 0;
-                                    if(!float.TryParse(element, out res)) {
+                                    if(!float.TryParse(element, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out res)) {
                                         ULogFile.sharedInstance.LogError("Invalid vector2 in XML file!");
                                     }
                                     vec2[k] = res;
@@ -349,7 +350,7 @@ namespace Common {
                                 for(int k = 0; k < 3; ++k) {
                                     string element = propElement.Attribute(string.Format("v{0}", k));
                                     float res = 0;
-                                    if(!float.TryParse(element, out res)) {
+                                    if(!float.TryParse(element, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out res)) {
                                         ULogFile.sharedInstance.LogError("Invalid vector3 in XML file!");
                                     }
                                     vec[k] = res;
@@ -363,7 +364,7 @@ namespace Common {
                                 for(int k = 0; k < 4; ++k) {
                                     string element = propElement.Attribute(string.Format("v{0}", k));
                                     float res = 0;
-                                    if(!float.TryParse(element, out res)) {
+                                    if(!float.TryParse(element, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out res)) {
                                         ULogFile.sharedInstance.LogError("Invalid vector4 in XML file!");
                                     }
                                     vec[k] = res;
@@ -481,11 +482,13 @@ namespace Common {
         
         /// <summary>
         /// The file is a run of top-level records; the first becomes m_root and the rest are
-        /// chained as its siblings. Returns true once the file opens, even if it holds no records.
-        /// File.Open with FileMode.Open throws when the file is missing.
+        /// chained as its siblings. Returns true once the file opens, even if it holds no records,
+        /// and false when the file is missing. It is opened for reading only, shared with other readers.
         /// </summary>
         public bool LoadFromBin(string filePath) {
-            using(BinaryReader reader = new BinaryReader(File.Open(filePath, FileMode.Open))) {
+            if(!File.Exists(filePath))
+                return false;
+            using(BinaryReader reader = new BinaryReader(File.OpenRead(filePath))) {
                 TreeNode last = new TreeNode();
                 bool ret = LoadItemFromBinary(last, reader);
                 if(ret)
