@@ -246,7 +246,8 @@ namespace Common {
             // the file defines the tree.
             for(int i = 0; i < childCount; ++i) {
                 TreeNode childItem = new TreeNode();
-                LoadItemFromBinary(childItem, reader);
+                if(!LoadItemFromBinary(childItem, reader))
+                    return false;
                 if(childItem != null) {
                     childItem.parent = toLoadItem;
                     if(toLoadItem.firstChild == null) {
@@ -278,7 +279,7 @@ namespace Common {
                 if(nodeElement == null) {
                     continue;
                 }
-                if(nodeElement.Attribute("nodeType").Equals("nodeProperty") && nodeElement.Children != null) {
+                if("nodeProperty".Equals(nodeElement.Attribute("nodeType")) && nodeElement.Children != null) {
                     int numProp = nodeElement.Children.Count;
                     for(int j = 0; j < numProp; ++j) {
                         SecurityElement propElement = nodeElement.Children[j] as SecurityElement;
@@ -382,11 +383,12 @@ namespace Common {
                         }
                     }
                 }
-                else if(nodeElement.Attribute("nodeType").Equals("childNode")) {
+                else if("childNode".Equals(nodeElement.Attribute("nodeType"))) {
                     TreeNode item = new TreeNode();
                     // Counts only childNode elements; this is the value GetChildCount reports.
                     ++toLoadItem.childCount;
-                    LoadItemFromXmlFile(item, nodeElement);
+                    if(!LoadItemFromXmlFile(item, nodeElement))
+                        return false;
                     item.parent = toLoadItem;
                     if(toLoadItem.firstChild == null) {
                         toLoadItem.firstChild = item;
@@ -516,6 +518,7 @@ namespace Common {
             }
             catch(System.Exception e) {
                 ULogFile.sharedInstance.Log("LoadFromXml Failed: " + e.ToString());
+                return false;
             }
             
             SecurityElement doc = p.ToXml();
