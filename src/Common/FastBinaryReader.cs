@@ -28,7 +28,7 @@ namespace Common
             }
         }
 
-        [MethodImplAttribute(256)]
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public unsafe override double ReadDouble()
         {
             FillScratch(8);
@@ -38,7 +38,7 @@ namespace Common
             }
         }
 
-        [MethodImplAttribute(256)]
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public unsafe override Int16 ReadInt16()
         {
             FillScratch(2);
@@ -48,7 +48,7 @@ namespace Common
             }
         }
 
-        [MethodImplAttribute(256)]
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public unsafe override int ReadInt32()
         {
             FillScratch(4);
@@ -58,7 +58,7 @@ namespace Common
             }
         }
 
-        [MethodImplAttribute(256)]
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public unsafe override Int64 ReadInt64()
         {
             FillScratch(8);
@@ -68,7 +68,7 @@ namespace Common
             }
         }
 
-        [MethodImplAttribute(256)]
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public unsafe override Single ReadSingle()
         {
             FillScratch(4);
@@ -78,7 +78,7 @@ namespace Common
             }
         }
 
-        [MethodImplAttribute(256)]
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public unsafe override UInt16 ReadUInt16()
         {
             FillScratch(2);
@@ -88,7 +88,7 @@ namespace Common
             }
         }
 
-        [MethodImplAttribute(256)]
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public unsafe override UInt32 ReadUInt32()
         {
             FillScratch(4);
@@ -98,7 +98,7 @@ namespace Common
             }
         }
 
-        [MethodImplAttribute(256)]
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public unsafe override UInt64 ReadUInt64()
         {
             FillScratch(8);
