@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Collections.Generic;
 
 using System.Globalization;
 using System.IO;
@@ -347,7 +346,7 @@ namespace Common {
                                 break;
                             case DataType.VECTOR3:
                             {
-                                Vector3 vec = Vector2.zero;
+                                Vector3 vec = Vector3.zero;
                                 for(int k = 0; k < 3; ++k) {
                                     string element = propElement.Attribute(string.Format("v{0}", k));
                                     float res = 0;
@@ -603,7 +602,7 @@ namespace Common {
             
             TreeNode currentItem = m_root;
             while(currentItem != null) {
-                if(currentItem.name.Equals(System.Linq.Enumerable.First<string>(nodeNames)))
+                if(currentItem.name.Equals(nodeNames.First()))
                     break;
                 currentItem = currentItem.nextSibling;
             }
