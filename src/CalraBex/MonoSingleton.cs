@@ -22,7 +22,7 @@ namespace CalraBex
 						string typeName = typeof(T).Name;
 						ULogFile.sharedInstance.Log("Initialize MonoSingleton {0}...",typeName);
 						// An existing scene instance is reused before a new GameObject is made.
-						_sharedInstance = (T)(object)MonoSingleton <T>.FindObjectOfType(typeof(T));
+						_sharedInstance = (T)FindObjectOfType(typeof(T));
 						if(_sharedInstance ==null){
 							ULogFile.sharedInstance.Log("new MonoSingleton: {0}",typeName);
 							GameObject go = new GameObject(typeName); 
