@@ -144,27 +144,24 @@ namespace Common.Graphics
             var main = ps.main;
             maxParticle = main.maxParticles;
 
-            ParticleSystem.MinMaxCurve tempValue;
-
-            tempValue = main.startSpeed;
-
+            ParticleSystem.MinMaxCurve mmcStartSpeed = main.startSpeed;
             ParticleSystem.MinMaxCurve mmcStartSize = main.startSize;
             ParticleSystem.MinMaxCurve mmcGravityModifier = main.gravityModifier;
 
-            _SetStartSpeedMode(tempValue.mode);
+            _SetStartSpeedMode(mmcStartSpeed.mode);
             _SetStartSizeMode(mmcStartSize.mode);
             _SetGravityModifierMode(mmcGravityModifier.mode);
 
             // Only constant modes are captured. Curve modes store 1 as both max and min.
-            if (tempValue.mode == ParticleSystemCurveMode.Constant)
+            if (mmcStartSpeed.mode == ParticleSystemCurveMode.Constant)
             {
-                this.startSpeed = tempValue.constant;
+                this.startSpeed = mmcStartSpeed.constant;
                 this.minStartSpeed = this.startSpeed;
             }
-            else if (tempValue.mode == ParticleSystemCurveMode.TwoConstants)
+            else if (mmcStartSpeed.mode == ParticleSystemCurveMode.TwoConstants)
             {
-                this.startSpeed = tempValue.constantMax;
-                this.minStartSpeed = tempValue.constantMin;
+                this.startSpeed = mmcStartSpeed.constantMax;
+                this.minStartSpeed = mmcStartSpeed.constantMin;
             }
             else
             {
