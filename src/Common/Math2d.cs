@@ -58,8 +58,8 @@ namespace Common
       /// </summary>
       private static void RotateDir(Vector2 centerDir, float cos_a, float sin_a, out Vector2 sideDir1, out Vector2 sideDir2)
       {
-        float cosNativeAngle = cos_a;
-        float sinNativeAngle = -sin_a;
+        float cosNegativeAngle = cos_a;
+        float sinNegativeAngle = -sin_a;
 
         sideDir1 = new Vector2
         (
@@ -69,8 +69,8 @@ namespace Common
 
         sideDir2 = new Vector2
         (
-         centerDir.x * cosNativeAngle - centerDir.y * sinNativeAngle,
-         centerDir.x * sinNativeAngle + centerDir.y * cosNativeAngle
+         centerDir.x * cosNegativeAngle - centerDir.y * sinNegativeAngle,
+         centerDir.x * sinNegativeAngle + centerDir.y * cosNegativeAngle
         );
       }
 
