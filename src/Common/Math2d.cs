@@ -437,10 +437,9 @@ namespace Common
     /// Treats the segment as an infinite line and returns new arrays. The math is done with the
     /// circle center as the origin, y = slope*x + intercept.
     /// </summary>
-    public static Vector2[] Intersect_Line_Circle(Circle circle, LineSegment _line)
+    public static Vector2[] Intersect_Line_Circle(Circle circle, LineSegment line)
     {
       Vector2[] solves = null;
-      LineSegment line = _line;
       
       // new center of coordinate
       Vector2 vector1 = line.start - circle.center;
@@ -533,10 +532,10 @@ namespace Common
           }
 
           solves = new Vector2[2];
-          solves[0].x = _line.start.x;
+          solves[0].x = line.start.x;
           solves[0].y = circle.center.y + val2;
 
-          solves[1].x = _line.start.x;
+          solves[1].x = line.start.x;
           solves[1].y = circle.center.y + t1;
 
           return solves;
@@ -544,7 +543,7 @@ namespace Common
         else if(val == 0)
         {
           solves = new Vector2[1];
-          solves[0].x = _line.start.x;
+          solves[0].x = line.start.x;
           solves[0].y = circle.center.y + val2;
 
           return solves;
