@@ -156,9 +156,9 @@ namespace Common.GameManager
 
                         // Next is read before Remove, because a removed node no longer links to
                         // its neighbours.
-                        LinkedListNode<StateCue> preNode = iter.Next;
+                        LinkedListNode<StateCue> nextNode = iter.Next;
                         m_stateStack.Remove(iter);
-                        iter = preNode;
+                        iter = nextNode;
 
                         HasStateChangedFlag = true;
                     }
@@ -350,8 +350,7 @@ namespace Common.GameManager
 
         private bool _Update_PreTickTopperOnStack(float deltaTime)
         {
-            StateCue topperState = null;
-            topperState = m_stateStack.Last.Value;
+            StateCue topperState = m_stateStack.Last.Value;
 
             // The high 16 bits are kept as they are and the low 16 bits are forced to
             // TickAndRender, so the top state is always ticked.
