@@ -51,47 +51,47 @@ namespace Common.GameManager {
     public StateType GetState() {
       return this.m_stateStack.Last.Value;
     }
-    public bool SetReservedAction(ReservedAction state) {
+    public bool SetReservedAction(ReservedAction action) {
       // Once the top stage reaches Entered_Recursive or later, reserved actions are frozen.
-      if ((int)this.GetState() >= (int)StateType.Entered_Recursive) {
+      if (this.GetState() >= StateType.Entered_Recursive) {
         return false;
       }
-      this.m_reservedActionStack.Last.Value = (uint)state;
+      this.m_reservedActionStack.Last.Value = (uint)action;
       return true;
     }
-    public bool PushReservedAction(ReservedAction state) {
-      if ((int)this.GetState() >= (int)StateType.Entered_Recursive) {
+    public bool PushReservedAction(ReservedAction action) {
+      if (this.GetState() >= StateType.Entered_Recursive) {
         return false;
       }
-      this.m_reservedActionStack.AddLast((uint)state);
+      this.m_reservedActionStack.AddLast((uint)action);
       return true;
     }
     public bool SetState(StateType state) {
       // From Entered_Recursive onward, the only stage that can still be set is Exited.
-      if ((int)this.GetState() >= (int)StateType.Entered_Recursive && state != StateType.Exited) {
+      if (this.GetState() >= StateType.Entered_Recursive && state != StateType.Exited) {
         return false;
       }
       this.m_stateStack.Last.Value = state;
       return true;
     }
     public bool PushState(StateType state) {
-      if ((int)this.GetState() >= (int)StateType.Entered_Recursive && state != StateType.Exited) {
+      if (this.GetState() >= StateType.Entered_Recursive && state != StateType.Exited) {
         return false;
       }
       this.m_stateStack.AddLast(state);
       return true;
     }
     public StateType PopState() {
-      StateType i = this.m_stateStack.Last.Value;
+      StateType top = this.m_stateStack.Last.Value;
       // The bottom entry is never removed, and a stage of Entered_Recursive or later stays on top,
       // so GetState stays valid. A TransOut carries down to the entry below, so a state asked to
       // leave while covered still leaves once the state above it is gone.
-      if (this.m_stateStack.Count > 1 && (int)i < (int)StateType.Entered_Recursive) {
+      if (this.m_stateStack.Count > 1 && top < StateType.Entered_Recursive) {
         this.m_stateStack.RemoveLast();
-        if (i == StateType.TransOut)
-          this.m_stateStack.Last.Value = i;
+        if (top == StateType.TransOut)
+          this.m_stateStack.Last.Value = top;
       }
-      return i;
+      return top;
     }
     public bool IsActionRecursive() {
       return 0 != (this.m_reservedActionStack.Last.Value & RecursiveFlag);
@@ -107,12 +107,12 @@ namespace Common.GameManager {
       return (ReservedAction)this.m_reservedActionStack.Last.Value;
     }
     public ReservedAction PopReservedAction() {
-      ReservedAction i = (ReservedAction)(this.m_reservedActionStack.Last.Value & ~FlagMask);
+      ReservedAction top = (ReservedAction)(this.m_reservedActionStack.Last.Value & ~FlagMask);
       // Keeps the bottom entry so that later reads of Last stay valid.
       if (this.m_reservedActionStack.Count > 1) {
         this.m_reservedActionStack.RemoveLast();
       }
-      return i;
+      return top;
     }
   }
 }
