@@ -69,7 +69,7 @@ namespace Common.CsvFile
 
             // Counts fields written this call; the row is reused, so slots below this index are
             // overwritten rather than re-added.
-            int rows = 0;
+            int columns = 0;
 
 
             while (pos <= row.LineText.Length)
@@ -149,15 +149,15 @@ namespace Common.CsvFile
 
                 // Add field to list
 
-                if (rows < row.Count)
+                if (columns < row.Count)
 
-                    row[rows] = value;
+                    row[columns] = value;
 
                 else
 
                     row.Add(value);
 
-                rows++;
+                columns++;
 
 
 
@@ -181,9 +181,9 @@ namespace Common.CsvFile
 
             // Delete any unused items
 
-            while (row.Count > rows)
+            while (row.Count > columns)
 
-                row.RemoveAt(rows);
+                row.RemoveAt(columns);
 
 
 
