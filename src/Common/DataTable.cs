@@ -130,8 +130,8 @@ namespace Common {
                         return 0;
                 else if (type == DataType.String)
                 {
-                    if (Int64.TryParse(obj as string, out var num2))
-                        return num2;
+                    if (Int64.TryParse(obj as string, out var num))
+                        return num;
 
                     return 0;
                 }
@@ -157,8 +157,8 @@ namespace Common {
                         return 0;
                 else if (type == DataType.String)
                 {
-                    if (System.Int32.TryParse(obj as string, out var num2))
-                        return num2;
+                    if (System.Int32.TryParse(obj as string, out var num))
+                        return num;
 
                     return 0;
                 }
