@@ -10,26 +10,26 @@ namespace Common
     {
         public bool Add(TKey key, TValue value)
         {
-            return m_gem.Add(key, value);
+            return m_cache.Add(key, value);
         }
         public bool TryGetValue(TKey key, out TValue value, bool sweep = true)
         {
-            object _out = null;
+            object cached = null;
             value = default(TValue);
-            bool ret = m_gem.TryGetValue(key, out _out, sweep);
+            bool ret = m_cache.TryGetValue(key, out cached, sweep);
             if (ret)
             {
                 try
                 {
                     // A failed cast is swallowed, leaving the default value while still returning
                     // true.
-                    value = (TValue)_out;
+                    value = (TValue)cached;
                 }
                 catch (Exception)
                 { }
             }
             return ret;
         }
-        private DataCache<TKey, object> m_gem = new DataCache<TKey, object>();
+        private DataCache<TKey, object> m_cache = new DataCache<TKey, object>();
     }
 }
