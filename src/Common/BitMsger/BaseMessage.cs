@@ -102,10 +102,10 @@ namespace Common.BitMsger
             msg.fromId = fromId;
             msg.toId = toId;
             Array.Copy(binary,msg.binary,binary.Length);
-            int idx = (int)_writer.Seek(0, SeekOrigin.Current);
-            int idx2 = (int)_reader.BaseStream.Seek(0, SeekOrigin.Current);
-            msg._writer.Seek(idx, SeekOrigin.Begin);
-            msg._reader.BaseStream.Seek(idx2, SeekOrigin.Begin);
+            int writerPos = (int)_writer.Seek(0, SeekOrigin.Current);
+            int readerPos = (int)_reader.BaseStream.Seek(0, SeekOrigin.Current);
+            msg._writer.Seek(writerPos, SeekOrigin.Begin);
+            msg._reader.BaseStream.Seek(readerPos, SeekOrigin.Begin);
             return msg;
         }
 
