@@ -10,7 +10,7 @@ namespace CalraBex {
     /// </summary>
     public class CachedMonoBehaviour : MonoBehaviour {
 
-        private bool __hasInit_m_transform = false;
+        private bool m_transformFetched = false;
         
         protected Transform m_transform = null;
         /// <summary>
@@ -20,8 +20,8 @@ namespace CalraBex {
         /// </summary>
         public new Transform transform {
             get {
-                if (!__hasInit_m_transform) {
-                    __hasInit_m_transform = true;
+                if (!m_transformFetched) {
+                    m_transformFetched = true;
                     m_transform = base.transform;
                 }
                 return m_transform;
