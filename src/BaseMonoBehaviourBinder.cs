@@ -35,11 +35,7 @@ public class BaseMonoBehaviourBinder : MonoBehaviour
                 Common.UnityUtils.DestroyObject(m_instance);
                 m_instance = null;
             }
-            // Always true here, since the branch above cleared any earlier instance.
-            if (m_instance == null)
-            {
-                m_instance = value;
-            }
+            m_instance = value;
         }
     }
 
