@@ -28,7 +28,7 @@ namespace Common.BitMsger
             Reader<float>._invoke = (s) => BinSerializer.Read_Single(s);
             Reader<double>._invoke = (s) => BinSerializer.Read_Double(s);
 
-            Externsion();
+            Extension();
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace Common.BitMsger
         /// <summary>
         /// Unity vector and rotation types, kept apart from the primitive types.
         /// </summary>
-        static void Externsion()
+        static void Extension()
         {
             Reader<Quaternion>._invoke = s => BinSerializer.Read_Quaternion(s);
             Reader<Vector4>._invoke = s => BinSerializer.Read_Vector4(s);

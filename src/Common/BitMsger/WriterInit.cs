@@ -26,7 +26,7 @@ namespace Common.BitMsger
             Writer<float>._invoke = (s, v) => BinSerializer.Write_Single(s, v);
             Writer<double>._invoke = (s, v) => BinSerializer.Write_Double(s, v);
 
-            Externsion();
+            Extension();
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace Common.BitMsger
         /// </summary>
         public static void DoInit() { }
 
-        static void Externsion()
+        static void Extension()
         {
             Writer<Quaternion>._invoke = (s, v) => BinSerializer.Write_Quaternion(s, v);
             Writer<Vector4>._invoke = (s, v) => BinSerializer.Write_Vector4(s, v);
